@@ -12,7 +12,7 @@ namespace BBCProvider
     {
         private string asyncCommand;
         private string commandArguments;
-        private bool hasFinished;
+        private volatile bool hasFinished;
         private Queue<string> availableLines = new Queue<string>();
         private string standardError;
 
@@ -59,9 +59,12 @@ namespace BBCProvider
         {
             get
             {
-                if (availableLines.Count > 0)
-                    return true;
-                return false;
+                lock (availableLines)
+                {
+                    if (availableLines.Count > 0)
+                        return true;
+                    return false;
+                }
             }
         }
 
@@ -74,7 +77,8 @@ namespace BBCProvider
             {
                 // Dequeue throws InvalidOperationException on an empty queue, so check
                 // IsLineAvailable first.
-                return availableLines.Dequeue();
+                lock (availableLines)
+                    return availableLines.Dequeue();
             }
         }
 
@@ -116,6 +120,8 @@ namespace BBCProvider
 
             // Get output lines
             System.IO.StreamReader stdOut = asyncProcess.StandardOutput;
+            // Read stderr meanwhile, so that a command which fills its pipe doesn't wait forever.
+            System.Threading.Tasks.Task<string> stdErr = asyncProcess.StandardError.ReadToEndAsync();
 
             do
             {
@@ -124,12 +130,13 @@ namespace BBCProvider
                 tLine = stdOut.ReadLine();
                 if (tLine != null)
                 {
-                    availableLines.Enqueue(tLine);
+                    lock (availableLines)
+                        availableLines.Enqueue(tLine);
                 } //if tLine
             } while (tLine != null);
 
             // get stderr
-            standardError = asyncProcess.StandardError.ReadToEnd();
+            standardError = stdErr.Result;
 
             // Set only after both streams have ended; the process exit itself is not awaited.
             hasFinished = true;
