@@ -149,7 +149,8 @@ namespace BBCProvider
         public void EndProcess()
         {
             // Throws if StartProcess has not been called, since asyncProcess is still null then.
-            asyncProcess.Kill();
+            // Ends the command's child processes too, since they can hold stdout open.
+            asyncProcess.Kill(true);
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace BBCProvider
         [Fact]
         public async Task EndProcessEndsARunningCommand()
         {
-            using (AsyncShellCmd cmd = new AsyncShellCmd("sh", "-c \"echo started; exec sleep 30\""))
+            using (AsyncShellCmd cmd = new AsyncShellCmd("sh", "-c \"echo started; sleep 30; echo after\""))
             {
                 Task run = Task.Run(cmd.StartProcess);
                 SpinWait.SpinUntil(() => cmd.IsLineAvailable, TimeSpan.FromSeconds(10));
